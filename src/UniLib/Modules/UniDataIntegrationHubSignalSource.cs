@@ -13,6 +13,12 @@ namespace UniLib.Modules
     /// </summary>
     class UniDataIntegrationHubSignalSource : ISignalSource
     {
+        public UniDataIntegrationHubSignalSource(ChromaSignalConfig chromaSignalConfig)
+        {
+            this.ChromaSignalConfig = chromaSignalConfig;
+            Task.Run(RefreshSignal);
+        }
+
         public string SignalName { get => this.ChromaSignalConfig.SignalName; }
 
         public long IntervalTime { get => this.ChromaSignalConfig.IntervalTime; }

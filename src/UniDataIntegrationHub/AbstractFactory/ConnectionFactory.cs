@@ -1,0 +1,9 @@
+using UniDataIntegrationHub.AbstractClass;
+using UniDataIntegrationHub.Interfaces;
+
+namespace UniDataIntegrationHub.AbstractFactory
+{
+    public class ConnectionFactory : UniFactory<IConnection>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace UniDataIntegrationHub.AbstractFactory
+{
+    public interface IUniFactory<T>
+    {
+        T GetsObject(string factoryItemName);
+    }
+}

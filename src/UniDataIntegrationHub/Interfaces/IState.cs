@@ -1,0 +1,6 @@
+namespace UniDataIntegrationHub.Interfaces
+{
+    public interface IState
+    {
+    }
+}

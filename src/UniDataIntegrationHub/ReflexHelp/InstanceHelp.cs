@@ -1,0 +1,7 @@
+namespace UniDataIntegrationHub.ReflexHelp
+{
+    public class InstanceHelp
+    {
+        protected JObjectConverterHelp jObjectConverterHelp = new JObjectConverterHelp();
+    }
+}

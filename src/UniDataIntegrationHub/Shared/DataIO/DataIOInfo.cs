@@ -1,0 +1,8 @@
+namespace UniDataIntegrationHub.Shared.DataIO
+{
+    public class DataIOInfo
+    {
+        public string Name { get; set; }
+        public string ProtocolName { get; set; }
+    }
+}
