@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 using UniDataIntegrationHub.ModuleIntegration;
 using UniLib.Modules;
 using Xunit;
@@ -38,6 +39,35 @@ namespace UniDataIntegrationHub.Tests
             }
             Assert.True(batches.TryTake(out batch, 5000));
             Assert.Equal(expected, batch);
+        }
+
+        [Fact]
+        public void WithoutSubscriberOnlyTheLatestBatchIsKept()
+        {
+            var source = new UniDataIntegrationHubSignalSource(new ChromaSignalConfig { IntervalTime = 50, RefreshInterval = 0.02 });
+            for (int i = 1; i <= 100; i++)
+            {
+                source.AddValue(i);
+            }
+            Assert.True(SpinWait.SpinUntil(() => source.BeginTime == 100 * 50, 5000));
+            Thread.Sleep(100);
+            Assert.Equal(Enumerable.Range(81, 20).Select(x => (double)x), source.Datas);
+        }
+
+        [Theory]
+        [InlineData(2000, 1)]
+        [InlineData(0, 1000)]
+        public void IntervalsOfOverASecondOrZeroStillPublish(long intervalTime, int batchSize)
+        {
+            var source = new UniDataIntegrationHubSignalSource(new ChromaSignalConfig { IntervalTime = intervalTime, RefreshInterval = 0.02 });
+            var batches = new BlockingCollection<double[]>();
+            source.SignalReceived += s => batches.Add(s.Datas.ToArray());
+            for (int i = 1; i <= batchSize; i++)
+            {
+                source.AddValue(i);
+            }
+            Assert.True(batches.TryTake(out var batch, 5000));
+            Assert.Equal(Enumerable.Range(1, batchSize).Select(x => (double)x), batch);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace UniLib.Modules
     /// </summary>
     public class UniDataIntegrationHubModule : IModule, ISignalSources
     {
-        private bool IsStopRunTask = false;
+        private volatile bool IsStopRunTask = false;
         public ContainerEngine containerEngine;
         private readonly SemaphoreSlim _asyncLock = new SemaphoreSlim(1, 1);
         public ISysCtrl SysCtrl { get; set; }

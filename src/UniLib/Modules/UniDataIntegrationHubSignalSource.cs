@@ -75,8 +75,8 @@ namespace UniLib.Modules
         {
             var interval = TimeSpan.FromSeconds(ChromaSignalConfig.RefreshInterval);
             // With the 50 ms default interval this gives 1000 / 50 = 20 samples per batch; an
-            // interval above 1000 ms gives 0, and 0 ms divides by zero.
-            var counterThreshold = (int)(1000 / ChromaSignalConfig.IntervalTime);
+            // interval above 1000 ms gives batches of one sample, and 0 ms is taken as 1 ms.
+            var counterThreshold = Math.Max(1, (int)(1000 / Math.Max(1, ChromaSignalConfig.IntervalTime)));
             double item;
             var counter = 0;
             while (true)
@@ -89,14 +89,12 @@ namespace UniLib.Modules
                     this.dataList.Add(item);
                     if (++counter >= counterThreshold)
                     {
-                        // With no subscriber the counter keeps growing and dataList is never
-                        // trimmed.
+                        counter = 0;
+                        // Keeps only the newest counterThreshold samples for the handler to
+                        // read through Datas.
+                        this.dataList.RemoveRange(0, this.dataList.Count - counterThreshold);
                         if (this.SignalReceived != null)
                         {
-                            counter = 0;
-                            // Keeps only the newest counterThreshold samples for the handler to
-                            // read through Datas.
-                            this.dataList.RemoveRange(0, this.dataList.Count - counterThreshold);
                             this.SignalReceived(this);
                         }
                     }
