@@ -248,7 +248,7 @@ namespace UniDataIntegrationHub.ModuleIntegration
                     {
                         // The fault 1176/8101 is raised only when it is not already present, so
                         // repeated status events do not post it twice.
-                        if (!UniLib.Modules.ErrorHandler.GetInstance().Status.Any(@as => @as.Cfg.ModuleId == 1176 && @as.Cfg.ErrorId == 8101))
+                        if (!UniLib.Modules.ErrorHandler.GetInstance().Status.Any(s => s.Cfg.ModuleId == 1176 && s.Cfg.ErrorId == 8101))
                         {
                             UniLib.Modules.ErrorHandler.GetInstance().UpdateError(1176, 8101, true);
                         }
@@ -352,7 +352,7 @@ namespace UniDataIntegrationHub.ModuleIntegration
 
             }
 
-            foreach (var protocolFactoryInfo in dataIOFactories)
+            foreach (var dataIOFactoryInfo in dataIOFactories)
             {
                 IUniFactory<IDataIO> factory = FactoryProducer.GetFactory<IDataIO>(factoryName);
                 if (factory is null)
@@ -361,7 +361,7 @@ namespace UniDataIntegrationHub.ModuleIntegration
                     continue;
                 }
 
-                protocolFactoryInfo.FactoryItems?.ForEach(x =>
+                dataIOFactoryInfo.FactoryItems?.ForEach(x =>
                 {
                     if (string.IsNullOrWhiteSpace(x.FactoryItemName))
                     {

@@ -19,7 +19,7 @@ namespace UniLib.Modules
     /// </summary>
     public class UniDataIntegrationHubModule : IModule, ISignalSources
     {
-        private volatile bool IsStopRunTask = false;
+        private volatile bool IsWaitingForInjection = false;
         public ContainerEngine containerEngine;
         private readonly SemaphoreSlim _asyncLock = new SemaphoreSlim(1, 1);
         public ISysCtrl SysCtrl { get; set; }
@@ -231,14 +231,14 @@ namespace UniLib.Modules
 
         /// <summary>
         /// Polls every 60 ms with no timeout; it returns early only when another thread clears
-        /// IsStopRunTask, and it always returns true.
+        /// IsWaitingForInjection, and it always returns true.
         /// </summary>
         private bool WaitForSampleInjectionSignal()
         {
             var injectionTiming = containerEngine.DataPool.DataPoints.SingleOrDefault(x => x.Name == "进样时间显示");
 
-            IsStopRunTask = true;
-            while (IsStopRunTask)
+            IsWaitingForInjection = true;
+            while (IsWaitingForInjection)
             {
                 try
                 {
@@ -256,7 +256,7 @@ namespace UniLib.Modules
 
                 Thread.Sleep(60);
             }
-            IsStopRunTask = false;
+            IsWaitingForInjection = false;
             return true;
         }
 
@@ -271,22 +271,22 @@ namespace UniLib.Modules
         {
             try
             {
-                bool isBeginRun = false;
+                bool isEndRun = false;
                 // The lock keeps the previous-state read and update atomic, so one transition out
                 // of Run triggers only one reset.
                 lock (this)
                 {
                     if (state != RUNState.Run && _lastRunState == RUNState.Run)
-                        isBeginRun = true;
+                        isEndRun = true;
                     _lastRunState = state;
                 }
-                if (isBeginRun)
+                if (isEndRun)
                 {
-                    IsStopRunTask = false;
-                    var Dash = containerEngine.DataPool.DataPoints.SingleOrDefault(x => x.Name == "复位");
-                    if (Dash != null)
+                    IsWaitingForInjection = false;
+                    var resetDataPoint = containerEngine.DataPool.DataPoints.SingleOrDefault(x => x.Name == "复位");
+                    if (resetDataPoint != null)
                     {
-                        Dash.Value = true;
+                        resetDataPoint.Value = true;
                     }
                 }
             }
