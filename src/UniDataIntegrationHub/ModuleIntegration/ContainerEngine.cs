@@ -633,13 +633,11 @@ namespace UniDataIntegrationHub.ModuleIntegration
                 return null;
             }
 
-            DataStruct data = new DataStruct()
+            return new DataStruct()
             {
                 Name = key,
                 Value = Convert.ToDouble(aggregatedDataPoint.GetValue())
             };
-
-            return data;
         }
 
         public List<Shared.ModuleIntegrationViewItem> GetViewItems()

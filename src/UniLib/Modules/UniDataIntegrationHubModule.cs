@@ -32,8 +32,7 @@ namespace UniLib.Modules
 
         public List<IModule> GetChildren()
         {
-            var list = new List<IModule>();
-            return list;
+            return new List<IModule>();
         }
 
         public DataStruct GetData(string key)
@@ -60,8 +59,7 @@ namespace UniLib.Modules
             {
                 if (containerEngine != null)
                 {
-                    var res = containerEngine.GetMtdItems();
-                    return res;
+                    return containerEngine.GetMtdItems();
                 }
             }
             catch (System.Exception e)
@@ -69,8 +67,7 @@ namespace UniLib.Modules
                 Log.Error(e);
             }
 
-            var mtd = new List<MtdItem>();
-            return mtd;
+            return new List<MtdItem>();
         }
 
         public string GetName()
@@ -128,13 +125,10 @@ namespace UniLib.Modules
                 {
                     // Path.GetDirectoryName returns null for a root or empty path, which makes
                     // Path.Combine throw; the catch then returns false.
-                    var dir = Path.GetDirectoryName(sysCfg);
-                    filename = Path.Combine(dir, "containerconfig.json");
+                    filename = Path.Combine(Path.GetDirectoryName(sysCfg), "containerconfig.json");
                 }
                 containerEngine = new ContainerEngine();
-                bool result = containerEngine.ConfigureContainer(filename).GetAwaiter().GetResult();
-
-                return result;
+                return containerEngine.ConfigureContainer(filename).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -205,7 +199,7 @@ namespace UniLib.Modules
                             return false;
                         // Only boolean points holding true count; points of other types never
                         // block a start.
-                        if (checkNameList.Any(x => containerEngine.DataPool.DataPoints.Any(y => (y.Name == x && (y.Value is bool z && z))) == true))
+                        if (checkNameList.Any(x => containerEngine.DataPool.DataPoints.Any(y => (y.Name == x && (y.Value is bool z && z)))))
                         {
                             return false;
                         }
@@ -218,8 +212,7 @@ namespace UniLib.Modules
                         return WaitForSampleInjectionSignal();
                     }
 
-                    var result = containerEngine.SetMtdValue(value);
-                    return result;
+                    return containerEngine.SetMtdValue(value);
                 }
             }
             catch (System.Exception e)
@@ -310,8 +303,7 @@ namespace UniLib.Modules
                 Log.Error(ex);
             }
 
-            var viewState = new ViewState();
-            return viewState;
+            return new ViewState();
         }
 
         public List<ModuleIntegrationViewItem> GetViewItems()
@@ -328,8 +320,7 @@ namespace UniLib.Modules
                 Log.Error(ex);
             }
 
-            var viewItems = new List<ModuleIntegrationViewItem>();
-            return viewItems;
+            return new List<ModuleIntegrationViewItem>();
         }
 
         public event Action<ISignalSources, ListChangedType, ISignalSource> SignalListChanged;
